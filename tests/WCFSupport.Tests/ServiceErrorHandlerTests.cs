@@ -21,7 +21,7 @@ namespace Milarex.Libraries.WCFSupport.Tests
         public void OnlyUnexpectedServiceExceptionsAreLogged()
         {
             var logger = new CountingLogger();
-            var host = TestService.Open(new ServiceErrorHandlerBehavior(logger), out var calculator);
+            var host = TestService.Open(out var calculator, new ServiceErrorHandlerBehavior(logger));
             try
             {
                 Assert.Equal(3, calculator.Divide(6, 2));

@@ -26,7 +26,7 @@ namespace Milarex.Libraries.WCFSupport.Tests
     /// </summary>
     public static class TestService
     {
-        public static ServiceHost Open(IServiceBehavior behavior, out ICalculator client)
+        public static ServiceHost Open(out ICalculator client, params IServiceBehavior[] behaviors)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -36,7 +36,10 @@ namespace Milarex.Libraries.WCFSupport.Tests
             var address = new Uri("http://localhost:" + port + "/calculator");
             var host = new ServiceHost(typeof(Calculator), address);
             host.AddServiceEndpoint(typeof(ICalculator), new BasicHttpBinding(), "");
-            host.Description.Behaviors.Add(behavior);
+            foreach (var behavior in behaviors)
+            {
+                host.Description.Behaviors.Add(behavior);
+            }
             host.Open();
             client = new ChannelFactory<ICalculator>(new BasicHttpBinding(), new EndpointAddress(address)).CreateChannel();
             return host;
