@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Dispatcher;
@@ -7,6 +8,18 @@ using Xunit;
 
 namespace Milarex.Libraries.WCFSupport.Tests
 {
+    [Serializable]
+    public class Note
+    {
+        public static bool Created;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            Created = true;
+        }
+    }
+
     public class ExceptionMarshallingTests
     {
         [Fact]
@@ -15,7 +28,9 @@ namespace Milarex.Libraries.WCFSupport.Tests
             var version = MessageVersion.Soap12WSAddressing10;
             var inspector = new ExceptionMarshallingMessageInspector();
             Message fault = null;
-            new ServiceErrorHandler().ProvideFault(new ArgumentException("Must be positive.", "amount"), version, ref fault);
+            var error = new ArgumentException("Must be positive.", "amount");
+            Assert.Empty(error.Data); // Once looked at, Data is a dictionary that travels with the exception.
+            new ServiceErrorHandler().ProvideFault(error, version, ref fault);
 
             var exception = Assert.Throws<ArgumentException>(() => inspector.AfterReceiveReply(ref fault, null));
             Assert.Equal("amount", exception.ParamName);
@@ -30,6 +45,12 @@ namespace Milarex.Libraries.WCFSupport.Tests
             var noDetail = Message.CreateMessage(version, plainFault, null);
             inspector.AfterReceiveReply(ref noDetail, null);
             Assert.True(noDetail.IsFault);
+
+            var noteFault = MessageFault.CreateFault(new FaultCode("Sender"), new FaultReason("Note"), new Note(), new NetDataContractSerializer());
+            var notException = Message.CreateMessage(version, noteFault, null);
+            inspector.AfterReceiveReply(ref notException, null);
+            Assert.True(notException.IsFault);
+            Assert.False(Note.Created);
         }
 
         [Fact]

@@ -97,10 +97,11 @@ namespace Milarex.Libraries.WCFSupport
                 }
                 else
                 {
-                    // Try to deserialize the exception object.
-                    var exceptionDeserializer = new NetDataContractSerializer();
+                    // Try to deserialize the exception object, creating no type but those an exception is made of.
+                    var exceptionDeserializer = new NetDataContractSerializer { Binder = new ExceptionBinder() };
 
-                    // Type not available in loaded assemblies will throw FileNotFoundException (dll not found by name).
+                    // Type not available in loaded assemblies will throw FileNotFoundException (dll not found by name)
+                    // or, from the binder, SerializationException, as will a type that is not part of an exception.
                     try
                     {
                         exceptionObject = exceptionDeserializer.ReadObject(fr);
@@ -108,6 +109,10 @@ namespace Milarex.Libraries.WCFSupport
                     catch (FileNotFoundException)
                     {
                         return null; // This object type cannot be deserialized, it is unknown.
+                    }
+                    catch (SerializationException)
+                    {
+                        return null; // This object type is unknown, or may not be deserialized.
                     }
                 }
 
@@ -125,6 +130,26 @@ namespace Milarex.Libraries.WCFSupport
             MethodInfo preserveStackTrace = exception.GetType().GetMethod(
                 "InternalPreserveStackTrace", BindingFlags.Instance | BindingFlags.NonPublic);
             if (preserveStackTrace != null) preserveStackTrace.Invoke(exception, null);
+        }
+
+        /// <summary>
+        /// Binds the types an exception is made of: exception types, the dictionary of
+        /// <see cref="Exception.Data"/>, primitive values and byte arrays. Any other type named by
+        /// the fault is refused with a <see cref="SerializationException"/>, so it is never created.
+        /// </summary>
+        private class ExceptionBinder : SerializationBinder
+        {
+            private readonly Type _exceptionDataType = new Exception().Data.GetType();
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                // The serializer names the core library's assembly "0".
+                var type = Type.GetType(typeName + ", " + (assemblyName == "0" ? typeof(object).Assembly.FullName : assemblyName), false);
+                if (type == null || !(typeof(Exception).IsAssignableFrom(type) || type == _exceptionDataType ||
+                                      Type.GetTypeCode(type) != TypeCode.Object || type == typeof(byte[])))
+                    throw new SerializationException("Type '" + typeName + "' is not part of an exception.");
+                return type;
+            }
         }
     }
 }
