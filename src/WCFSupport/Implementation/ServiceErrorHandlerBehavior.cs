@@ -29,10 +29,10 @@ namespace Milarex.Libraries.WCFSupport
         public void ApplyDispatchBehavior(ServiceDescription serviceDescription,
                                           ServiceHostBase serviceHostBase)
         {
-            var errorBehavior = new ServiceErrorHandler(_log);
+            var errorHandler = new ServiceErrorHandler(_log);
             foreach (ChannelDispatcher channelDispatcher in serviceHostBase.ChannelDispatchers)
             {
-                channelDispatcher.ErrorHandlers.Add(errorBehavior);
+                channelDispatcher.ErrorHandlers.Add(errorHandler);
             }
         }
 
